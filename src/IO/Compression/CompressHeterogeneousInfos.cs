@@ -261,8 +261,8 @@ public sealed class CompressHeterogeneousInfos : IList<CompressHeterogeneousInfo
                     }
                     break;
                 case PathSaveMode.None:
-                    // In this mode the full absolute path of the file is stored unchanged.
-                    pathSaveValue = filePath.FullName;
+                    // In this mode no folder information is stored, only the file name.
+                    pathSaveValue = ZspPathHelper.GetFileNameFromFilePath(filePath.FullName);
                     break;
                 default:
                     // Any other mode value keeps only the file name, so files with the same name

@@ -1,5 +1,3 @@
-using Ralvenor.VoyagerLibrary.Core.Common.IO.FileSystem;
-
 namespace Ralvenor.VoyagerLibrary.Core.Common.IO.Compression;
 
 /// <summary>
