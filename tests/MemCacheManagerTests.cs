@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Ralvenor.VoyagerLibrary.Core.Common.InMemoryCaching;
 
 namespace Ralvenor.VoyagerLibrary.Core.Common.Tests;
@@ -12,6 +13,27 @@ public class MemCacheManagerTests
         public void OnInvalidatedData(object sender, EventArgs args) => Interlocked.Increment(ref Invalidated);
 
         public void OnScavenged(object sender, EventArgs args) => Interlocked.Increment(ref Scavenged);
+    }
+
+    /// <summary>
+    /// Holds a scavenge run at its first trace line, after it has set its running flag and before
+    /// it takes the manager's lock.
+    /// </summary>
+    private sealed class PausingListener : TraceListener
+    {
+        public readonly ManualResetEventSlim Reached = new();
+        public readonly ManualResetEventSlim Go = new();
+
+        public override void Write(string? message) { }
+
+        public override void WriteLine(string? message)
+        {
+            if (message == "[MemCache] Started scavenge.")
+            {
+                Reached.Set();
+                Go.Wait();
+            }
+        }
     }
 
     private static MemCacheManager createCache(int liveSeconds = 3600, int maxObjects = 1000, int removeAtLeast = 100, int intervalSeconds = 60)
@@ -43,6 +65,27 @@ public class MemCacheManagerTests
 
         var status = cache.StatusInformation;
         Assert.Equal((2, 2, 2, 1, 1), (status.HitCount, status.MissCount, status.AddCount, status.RemoveCount, status.ItemsInCacheCount));
+    }
+
+    [Fact]
+    public void GetData_KeyWithTheSameHashAsAStoredOne_Misses()
+    {
+        var seen = new Dictionary<int, string>();
+        string? stored = null, other = null;
+        for (var i = 0; other == null; i++)
+        {
+            var candidate = "key" + i;
+            if (!seen.TryAdd(candidate.GetHashCode(), candidate))
+            {
+                (stored, other) = (seen[candidate.GetHashCode()], candidate);
+            }
+        }
+
+        using var cache = createCache();
+        cache.SetData(stored!, 1);
+
+        Assert.Equal("fallback", cache.GetData(other, "fallback"));
+        Assert.Equal(1, cache.GetData(stored!));
     }
 
     [Fact]
@@ -128,6 +171,32 @@ public class MemCacheManagerTests
     }
 
     [Fact]
+    public void StopScavenge_WhileARunWaitsForTheLock_Returns()
+    {
+        var cache = createCache();
+        cache.StartScavenge();
+        var listener = new PausingListener();
+        Trace.Listeners.Add(listener);
+        try
+        {
+            var run = new Thread(cache.ManualScavenge) { IsBackground = true };
+            var stop = new Thread(cache.StopScavenge) { IsBackground = true };
+            run.Start();
+            listener.Reached.Wait();
+            stop.Start();
+            Thread.Sleep(200);
+            listener.Go.Set();
+
+            Assert.True(run.Join(5000) && stop.Join(5000));
+        }
+        finally
+        {
+            Trace.Listeners.Remove(listener);
+        }
+        cache.Dispose();
+    }
+
+    [Fact]
     public void SwitchedOffOrDisposed_CacheStepsAside()
     {
         var cache = createCache();
@@ -149,6 +218,7 @@ public class MemCacheManagerTests
         cache.Dispose();
         Assert.Throws<ObjectDisposedException>(() => cache.GetData("a"));
         Assert.Throws<ObjectDisposedException>(() => cache.SetData("a", 1));
+        Assert.Throws<ObjectDisposedException>(() => cache.ManualScavenge());
     }
 
     [Fact]

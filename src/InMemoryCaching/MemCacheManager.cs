@@ -222,20 +222,23 @@ public class MemCacheManager : IDisposable
     {
         this.checkThrowIsDisposed();
 
+        Timer asyncTimer;
         lock (this._thisLock)
         {
-            if (this._backgroundScavengerTimer != null)
-            {
-                // If we are running, wait for finish up.
-                while (this.IsScavengeRunning)
-                {
-                    Thread.Sleep(100);
-                }
+            asyncTimer = this._backgroundScavengerTimer;
+            // The field is cleared before Dispose, so later calls see no timer.
+            this._backgroundScavengerTimer = null;
+        }
 
-                var asyncTimer = this._backgroundScavengerTimer;
-                // The field is cleared before Dispose, so later calls see no timer.
-                this._backgroundScavengerTimer = null;
-                asyncTimer.Dispose();
+        if (asyncTimer != null)
+        {
+            asyncTimer.Dispose();
+
+            // If we are running, wait for finish up. The wait is outside the lock, because a run
+            // that has set the flag still needs the lock to finish.
+            while (this.IsScavengeRunning)
+            {
+                Thread.Sleep(100);
             }
         }
     }
@@ -328,11 +331,12 @@ public class MemCacheManager : IDisposable
         {
             lock (this._thisLock)
             {
-                // Entries are looked up by hash alone. string.GetHashCode differs between process
-                // runs, so hashes only make sense inside this process.
+                // Entries are stored by hash, and the stored key is compared so that another key
+                // with the same hash misses. string.GetHashCode differs between process runs, so
+                // hashes only make sense inside this process.
                 var hash = key.GetHashCode();
 
-                if (this._storage != null && this._storage.GetData(hash, out var holder))
+                if (this._storage != null && this._storage.GetData(hash, out var holder) && holder?.Key == key)
                 {
                     // A hit returns the stored item even when it is null; the fallback is only
                     // used on a miss.
@@ -406,7 +410,12 @@ public class MemCacheManager : IDisposable
 
     private void cleanupOldEntries()
     {
-        this.checkThrowIsDisposed();
+        // A timer run can still reach here after Dispose; it does nothing then instead of throwing
+        // on a thread-pool thread.
+        if (this.IsDisposed)
+        {
+            return;
+        }
 
         lock (this._thisLock)
         {
@@ -430,6 +439,8 @@ public class MemCacheManager : IDisposable
     /// </summary>
     public void ManualScavenge()
     {
+        this.checkThrowIsDisposed();
+
         // Uses the same path as the timer callback and returns at once if a scavenge is already
         // running.
         this.doScavenge(null);
@@ -437,7 +448,12 @@ public class MemCacheManager : IDisposable
 
     private void doScavenge(object state)
     {
-        this.checkThrowIsDisposed();
+        // A timer callback already queued can run after Dispose; an exception here would end the
+        // process, so it returns instead. ManualScavenge checks for dispose itself.
+        if (this.IsDisposed)
+        {
+            return;
+        }
 
         if (this.IsScavengeRunning)
         {
