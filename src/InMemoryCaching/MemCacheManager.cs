@@ -169,7 +169,7 @@ public class MemCacheManager : IDisposable
             if ((this._storage != null) && (itemsInCacheCount > 0))
             {
                 this._storage.InvalidateData(checkRemoveItem);
-                this._removeCount += itemsInCacheCount;
+                this._removeCount += itemsInCacheCount - this._storage.TotalItemsInCacheCount;
 
                 // The observers are copied under the lock and handed back in the result, so the
                 // caller runs them through CheckCallNotifications after the lock is released.
@@ -203,7 +203,8 @@ public class MemCacheManager : IDisposable
             Trace.WriteLine("[MemCache] Constructing asynchronous cache back-end.");
             // The interval is in seconds and is used for both the first delay and the period. The
             // default 60 gives 60000 ms, so the first run comes one interval after starting.
-            this._backgroundScavengerTimer = new Timer(
+            // A timer that is already running is kept, so a second start does not leave one behind.
+            this._backgroundScavengerTimer ??= new Timer(
                 this.doScavenge,
                 state: null,
                 this.Configuration.BackgroundScavengerIntervalSeconds * 1000,
@@ -401,7 +402,10 @@ public class MemCacheManager : IDisposable
                     result = this._storage.RemoveData(hash);
                 }
 
-                this._removeCount++;
+                if (result)
+                {
+                    this._removeCount++;
+                }
             }
         }
 
@@ -455,13 +459,13 @@ public class MemCacheManager : IDisposable
             return;
         }
 
-        if (this.IsScavengeRunning)
+        // Checks and sets the flag in one step, so two runs starting together can't both pass.
+        if (Interlocked.CompareExchange(ref this._isScavengeRunning, 1, 0) == 1)
         {
             Trace.WriteLine("[MemCache] Scavenging is already running, not starting again.");
             return;
         }
 
-        this.IsScavengeRunning = true;
         try
         {
             Trace.WriteLine("[MemCache] Started scavenge.");

@@ -41,7 +41,7 @@ public sealed class MemCacheManagerInvalidateResult
                 notification.OnInvalidatedData(this, eventArgs);
             }
 
-            Trace.WriteLine("[MemCache] Finished notifying of invalidating data with transaction hash '{0}'.");
+            Trace.WriteLine("[MemCache] Finished notifying of invalidating data.");
         }
     }
 }
