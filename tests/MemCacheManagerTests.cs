@@ -173,6 +173,7 @@ public class MemCacheManagerTests
     [Fact]
     public void StopScavenge_WhileARunWaitsForTheLock_Returns()
     {
+        // Not disposed by using: after a hang, Dispose would wait on the hung stop too.
         var cache = createCache();
         cache.StartScavenge();
         var listener = new PausingListener();
