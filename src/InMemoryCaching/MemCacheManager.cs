@@ -187,8 +187,7 @@ public class MemCacheManager : IDisposable
                 $"[MemCache] Finished clearing cache, removed {itemsInCacheCount} items.");
         }
 
-        var result = new MemCacheManagerInvalidateResult(notifications);
-        return result;
+        return new MemCacheManagerInvalidateResult(notifications);
     }
 
     /// <summary>

@@ -34,11 +34,10 @@ public sealed class MemCacheManagerInvalidateResult
         // A null or empty array, as in Empty, means nothing to notify.
         if (this._notifications is { Length: > 0 })
         {
-            var eventArgs = EventArgs.Empty;
             foreach (var notification in this._notifications)
             {
                 // The sender passed to observers is this result object, not the manager.
-                notification.OnInvalidatedData(this, eventArgs);
+                notification.OnInvalidatedData(this, EventArgs.Empty);
             }
 
             Trace.WriteLine("[MemCache] Finished notifying of invalidating data.");

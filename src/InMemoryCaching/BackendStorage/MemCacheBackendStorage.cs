@@ -44,23 +44,14 @@ internal class MemCacheBackendStorage
 
     public bool GetData(int key, out MemCacheItemHolder<object> result)
     {
-        if (_dataCache.TryGetValue(key, out var outVal))
-        {
-            result = outVal;
-            return true;
-        }
-
-        result = null;
-        return false;
+        return _dataCache.TryGetValue(key, out result);
     }
 
     public void SetData(int key, MemCacheItemHolder<object> memCacheItemHolder) => _dataCache[key] = memCacheItemHolder;
 
     public bool RemoveData(int key)
     {
-        var removeResult = _dataCache.Remove(key, out _);
-
-        return removeResult;
+        return _dataCache.Remove(key, out _);
     }
 
     /// <summary>

@@ -17,5 +17,5 @@ public class MemCacheItemHolder<T>(
     /// Expired once the lifetime in seconds has passed since creation. With no configuration the
     /// lifetime is 0, so any earlier entry counts as expired.
     /// </summary>
-    internal bool CheckIfRemove(MemCacheManager memCacheManager) => DateCreated.AddSeconds((double)(memCacheManager.Configuration?.ObjectInCacheMaxLiveTimeSeconds ?? 0)) < DateTime.Now;
+    internal bool CheckIfRemove(MemCacheManager memCacheManager) => DateCreated.AddSeconds(memCacheManager.Configuration?.ObjectInCacheMaxLiveTimeSeconds ?? 0) < DateTime.Now;
 }
