@@ -228,13 +228,13 @@ public sealed class CompressHeterogeneousInfos : IList<CompressHeterogeneousInfo
         }
 
         FileInfo[] files = ZspIOHelper.GetFiles(currentFolderPath, "*");
-        foreach (FileInfo filePath in files)
+        foreach (FileInfo file in files)
         {
             if (eventSink != null)
             {
                 // If the sink returns false, only this file is skipped, and the rest of the folder
                 // is still processed.
-                if(!eventSink.OnBeforeAddFile(this, filePath.FullName))
+                if(!eventSink.OnBeforeAddFile(this, file.FullName))
                 {
                     continue;
                 }
@@ -246,13 +246,13 @@ public sealed class CompressHeterogeneousInfos : IList<CompressHeterogeneousInfo
             switch (pathSaveMode)
             {
                 case PathSaveMode.Absolute:
-                    pathSaveValue = ZspPathHelper.SplitPath(filePath.FullName).DirectoryAndNameWithExtension;
+                    pathSaveValue = ZspPathHelper.SplitPath(file.FullName).DirectoryAndNameWithExtension;
                     break;
                 case PathSaveMode.Relative:
                     // The path is relative to the top folder given to AddFolder, not to the
                     // current subfolder. That keeps the nested structure, for example base C:\a
                     // with file C:\a\b\c.txt gives b\c.txt.
-                    pathSaveValue = ZspPathHelper.GetRelativePath(baseFolderPath, filePath.FullName);
+                    pathSaveValue = ZspPathHelper.GetRelativePath(baseFolderPath, file.FullName);
                     // An empty or null relativeBaseFolder leaves the relative path as it is.
                     // Otherwise it is put in front, so "x" with b\c.txt gives x\b\c.txt.
                     if (!string.IsNullOrEmpty(relativeBaseFolder))
@@ -262,12 +262,12 @@ public sealed class CompressHeterogeneousInfos : IList<CompressHeterogeneousInfo
                     break;
                 case PathSaveMode.None:
                     // In this mode no folder information is stored, only the file name.
-                    pathSaveValue = ZspPathHelper.GetFileNameFromFilePath(filePath.FullName);
+                    pathSaveValue = ZspPathHelper.GetFileNameFromFilePath(file.FullName);
                     break;
                 default:
                     // Any other mode value keeps only the file name, so files with the same name
                     // in different subfolders get the same archive path.
-                    pathSaveValue = ZspPathHelper.GetFileNameFromFilePath(filePath.FullName);
+                    pathSaveValue = ZspPathHelper.GetFileNameFromFilePath(file.FullName);
                     break;
             }
 
@@ -277,7 +277,7 @@ public sealed class CompressHeterogeneousInfos : IList<CompressHeterogeneousInfo
             ZspSimpleFileAccessProtector.Protect(
                 () =>
                 {
-                    using FileStream fs = File.OpenRead(filePath.FullName);
+                    using FileStream fs = File.OpenRead(file.FullName);
                     // The whole file is loaded into memory before it becomes a Bytes item, so no
                     // file handle stays open until compression. Memory use grows with file size,
                     // and an array this size cannot go past the .NET single-array limit.
@@ -302,11 +302,11 @@ public sealed class CompressHeterogeneousInfos : IList<CompressHeterogeneousInfo
         if (deep == DeepMode.Deep)
         {
             DirectoryInfo[] directories = ZspIOHelper.GetDirectories(currentFolderPath, "*");
-            foreach (DirectoryInfo subFolderPath in directories)
+            foreach (DirectoryInfo subFolder in directories)
             {
                 // The original baseFolderPath is passed down unchanged so that relative paths stay
                 // anchored at the top folder. Recursion depth follows the folder depth.
-                this.doAddFolder(baseFolderPath, subFolderPath.FullName, eventSink, deep, pathSaveMode, relativeBaseFolder);
+                this.doAddFolder(baseFolderPath, subFolder.FullName, eventSink, deep, pathSaveMode, relativeBaseFolder);
             }
         }
     }
