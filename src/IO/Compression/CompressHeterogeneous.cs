@@ -1,5 +1,6 @@
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip.Compression;
 using ZetaShortPaths;
 
 namespace Ralvenor.VoyagerLibrary.Core.Common.IO.Compression;
@@ -29,7 +30,7 @@ public static class CompressHeterogeneous
     public static void Compress(CompressHeterogeneousInfos infos, string zipFilePath, IZipEventSink? eventSink = null)
     {
         using var zipStream = new ZipOutputStream(File.Create(zipFilePath));
-        zipStream.SetLevel(Math.Min(infos.Level, 9));
+        zipStream.SetLevel(Math.Min(infos.Level, Deflater.BEST_COMPRESSION));
         if (infos.IsPasswordProtected)
         {
             zipStream.Password = infos.Password;
